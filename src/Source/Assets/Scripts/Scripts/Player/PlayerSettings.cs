@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class PlayerSettings : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}
