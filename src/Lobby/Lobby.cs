@@ -78,7 +78,7 @@ public class Lobby : MonoBehaviour {
     
     for (int i = 0; i < entries.Count; i++) {
       string[] x = entries[i].Split(new string[] { "<:>" }, System.StringSplitOptions.RemoveEmptyEntries);
-      Instantiate(lobbyEntryPrefab, lobbyContent).Init(x[0], new Connection(IPAddress.Parse(x[1]), IPAddress.Parse(x[2]), int.Parse(x[3])), x.Length < 5 ? 1 : int.Parse(x[4]));
+      Instantiate(lobbyEntryPrefab, lobbyContent).Init(x[0], new Connection(IPAddress.Parse(x[1]), IPAddress.Parse(x[2]), int.Parse(x[3])), x.Length < 5 ? 1 : int.Parse(x[4]) + 1);
       yield return null;
     }
   }
@@ -138,7 +138,7 @@ public class Lobby : MonoBehaviour {
       yield return Instance.StartCoroutine(IESend(sql, ctx => gotSent = ctx));
     }
     Debug.Log(gotSent ? "[Published Player]" : "[Player publish failed]");
-    if (gotSent) hasEntered?.Invoke(gotSent);
+    hasEntered?.Invoke(gotSent);
   }
 
   public static void LeaveRoom() {

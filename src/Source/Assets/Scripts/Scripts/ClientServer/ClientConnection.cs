@@ -44,6 +44,7 @@ public class ClientConnection
                     data = new byte[1024];
                     Debug.Log("Waiting to recieve message from " + player.name);
                     int dataLength = tcpSocket.Receive(data);
+                    if (dataLength == 0) break;
 
                     Debug.Log("Recieved message from: " + player.name);
 

@@ -269,7 +269,7 @@ public class Server
     public void Close()
     {   
         isConnected = false;
-        foreach (var cc in Clients.Values)
+        foreach (var cc in new List<ClientConnection>(Clients.Values))
         {
             cc.Kick();
         }
