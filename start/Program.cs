@@ -33,12 +33,17 @@ public static class Program
         ["UI"] = new[] { "unpause" },
     };
 
-    public static void Main()
+    // Gives the stand-in the game's scenes and loads the main menu.
+    public static void StartGame()
     {
         SceneManager.scenes["MainMenu_1"] = MainMenu;
         SceneManager.scenes["Level 1"] = Level;
         SceneManager.LoadSceneAsync("MainMenu_1");
+    }
 
+    public static void Main()
+    {
+        StartGame();
         var commands = new BlockingCollection<string>();
         new Thread(() =>
         {
@@ -164,7 +169,7 @@ public static class Program
         var lobbyPlayer = Add<LobbyPlayer>("Player", prefabs);
         lobbyPlayer.playerName = Text("Name", lobbyPlayer.transform);
 
-        room = Add<LobbyRoom>("Room", null);
+        room = Add<LobbyRoom>("Lobby room", null);
         room.gameObject.SetActive(false);
         room.lobbyPlayerPrefab = lobbyPlayer;
         room.lobbyRoomName = Text("Room name", room.transform);

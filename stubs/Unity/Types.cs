@@ -179,7 +179,9 @@ namespace UnityEngine.UI
 
     public class Slider : MonoBehaviour
     {
-        public float value;
+        float position;
+
+        public float value { get => position; set => position = Mathf.Clamp(value, 0, 1); }
     }
 
     public class Image : MonoBehaviour
