@@ -56,10 +56,10 @@ public static class Program
         float last = 0;
         while (Application.isPlaying && !commands.IsCompleted)
         {
-            while (commands.TryTake(out string command)) Execute(command);
             float now = (float)clock.Elapsed.TotalSeconds;
             Engine.Frame(now - last);
             last = now;
+            while (commands.TryTake(out string command)) Execute(command);
             Thread.Sleep(15);
         }
         Environment.Exit(0);

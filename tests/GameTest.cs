@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using TMPro;
@@ -25,7 +26,18 @@ public sealed class LobbyHost : IDisposable
         Environment.SetEnvironmentVariable("LOBBY_DB", Path.GetTempFileName());
         string page = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/lobbyhost/index.php");
         php = Process.Start(new ProcessStartInfo("php", "-S 127.0.0.1:8089 " + page) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-        Thread.Sleep(500);
+        for (int tries = 0; tries < 100; tries++)
+        {
+            try
+            {
+                new TcpClient("127.0.0.1", 8089).Close();
+                return;
+            }
+            catch (SocketException)
+            {
+                Thread.Sleep(50);
+            }
+        }
     }
 
     public void Dispose() => php.Kill();

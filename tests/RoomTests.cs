@@ -60,6 +60,7 @@ public class RoomTests : GameTest
         {
             Until(() => client.Screen().Contains("Lobby room"));
             Program.Execute("click exit");
+            Assert.False(NetworkManager.IsServer);
             Until(() => Sql("SELECT * FROM Lobbies") == "0");
             Until(() => !client.Screen().Contains("Lobby room"));
         }
