@@ -39,7 +39,9 @@ public class MenuTests : GameTest
     [Fact]
     public void QuittingEndsTheGame()
     {
-        var game = new OtherPlayer("click quit");
-        Assert.True(game.Ends());
+        using (var game = new OtherPlayer("click quit"))
+        {
+            Assert.True(game.Ends());
+        }
     }
 }

@@ -22,7 +22,7 @@ public class NetworkManager : MonoBehaviour
     // Address: this machine's public address.
     public static IPEndPoint MyIP { get; private set; }
 
-    public static int MyID { get { return IsServer ? 100 : client.id; } }
+    public static int MyID { get { return IsServer ? 100 : client?.id ?? 0; } }
 
     // The other players of the running game, null when there is none.
     public static IEnumerable<Player> Players
@@ -98,7 +98,7 @@ public class NetworkManager : MonoBehaviour
             // The host's own movement, in the form that the server relays: without the message type.
             Server.SendUDPAll(data.Skip(4).ToArray());
         }
-        else
+        else if (client != null)
         {
             client.UDPSend(data);
         }
