@@ -28,6 +28,15 @@ public class RoomTests : GameTest
         return client;
     }
 
+    static OtherPlayer StartWithOtherClient()
+    {
+        var client = HostOtherClient();
+        Program.Execute("click start");
+        Until(() => Program.player);
+        Until(() => client.Screen().Contains("Player: Moving"));
+        return client;
+    }
+
     [Fact]
     public void JoiningListsEveryPlayerOnBothSides()
     {
@@ -69,11 +78,8 @@ public class RoomTests : GameTest
     [Fact]
     public void StartingTheGameLoadsTheLevelForEveryone()
     {
-        using (var client = HostOtherClient())
+        using (var client = StartWithOtherClient())
         {
-            Program.Execute("click start");
-            Until(() => Program.player);
-            Until(() => client.Screen().Contains("Player: Moving"));
             Assert.Equal("0", Sql("SELECT * FROM Lobbies"));
         }
     }
@@ -81,11 +87,8 @@ public class RoomTests : GameTest
     [Fact]
     public void MovementReachesTheOtherPlayersAvatars()
     {
-        using (var client = HostOtherClient())
+        using (var client = StartWithOtherClient())
         {
-            Program.Execute("click start");
-            Until(() => Program.player);
-            Until(() => client.Screen().Contains("Player: Moving"));
             client.Do("move 0 1");
             Until(() => NetworkManager.Players.Single().networkPlayerController.transform.position.z > 0);
             Program.Execute("move 1 0");
