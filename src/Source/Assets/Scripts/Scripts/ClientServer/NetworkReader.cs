@@ -23,7 +23,7 @@ public class NetworkReader
         return BitConverter.ToInt32(data, position - 4);
     }
 
-    public float ReadSingle()
+    float ReadSingle()
     {
         position += 4;
         return BitConverter.ToSingle(data, position - 4);
@@ -36,7 +36,7 @@ public class NetworkReader
         return Encoding.UTF8.GetString(data, position - byteCount, byteCount);
     }
 
-    public Vector3 ReadVector3()
+    Vector3 ReadVector3()
     {
         return new Vector3(ReadSingle(), ReadSingle(), ReadSingle());
     }
