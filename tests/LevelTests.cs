@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -16,8 +18,11 @@ public class LevelTests : GameTest
     {
         Program.Execute("move 0 1");
         Frames(5);
+        float walked = Program.player.transform.position.z;
+        for (int i = 0; i < 10; i++) Engine.Frame(0.025f);
         Program.Execute("move 0 0");
-        Assert.True(Program.player.transform.position.z > 0);
+        Assert.True(walked > 0);
+        Assert.Equal(2 * walked, Program.player.transform.position.z, 3);
         Program.Execute("look 10 0");
         Assert.True(Program.player.cam.transform.forward.x > 0);
         Program.Execute("use");
@@ -41,9 +46,6 @@ public class LevelTests : GameTest
         Assert.Equal(PlayerController.State.Lockpicking, Program.player.state);
         Turn(1, 3);
         Turn(1, 1);
-        Console.SetOut(console);
-        Assert.Contains("[Sound] click at pitch 0.40", log.ToString());
-        Assert.Contains("[Sound] click at pitch 0.20", log.ToString());
         Assert.Contains("Unlock step: 1/3", log.ToString());
         Assert.Contains("Reset lock", log.ToString());
 
@@ -52,6 +54,12 @@ public class LevelTests : GameTest
         Turn(1, 4);
         Assert.Equal(PlayerController.State.Lockpicking, Program.player.state);
         Turn(1, 1);
+        Console.SetOut(console);
+        Assert.Equal(PlayerController.State.Moving, Program.player.state);
+        // The click's pitch follows the distance to the next number, the way round past 0 too.
+        string pitches = string.Join(" ", Regex.Matches(log.ToString(), @"click at pitch (\S+)").Cast<Match>().Select(m => m.Groups[1].Value));
+        Assert.Equal("0.40 0.20 1.00 1.00 1.00 1.00 0.80 0.60 0.40 0.20 1.00 0.80 0.60 0.40 0.20 0.80 0.60 0.40 0.20", pitches);
+        Program.Execute("interact");
         Assert.Equal(PlayerController.State.Moving, Program.player.state);
     }
 

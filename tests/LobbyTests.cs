@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Xunit;
@@ -49,6 +52,18 @@ public class LobbyTests : GameTest
         Until(() => !LoadingShown);
         Assert.False(Program.room.gameObject.activeSelf);
         Assert.Equal("3<:><|>", Sql("SELECT COUNT(*) FROM Players"));
+
+        // A count that fails: the join is refused without an error and the loading screen goes.
+        Sql("ALTER TABLE Players RENAME COLUMN lobbyname TO room");
+        TextWriter console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        Program.Execute("join 0");
+        Until(() => !LoadingShown);
+        Console.SetOut(console);
+        Sql("DROP TABLE Players");
+        Assert.DoesNotContain("Exception", log.ToString());
+        Assert.False(Program.room.gameObject.activeSelf);
     }
 
     [Fact]
@@ -62,6 +77,27 @@ public class LobbyTests : GameTest
             Until(() => player.Client.Poll(0, SelectMode.SelectRead));
             var from = new IPEndPoint(IPAddress.Any, 0);
             Assert.Empty(player.Receive(ref from));
+        }
+    }
+
+    [Fact]
+    public void TheHostReadsEachMessageOfAClientAsSent()
+    {
+        Program.Execute("type room Golf");
+        Program.Execute("click create");
+        Until(() => NetworkManager.IsServer && NetworkManager.Server.isConnected);
+        using (var client = new TcpClient())
+        {
+            client.Connect(NetworkManager.GetLANIP(), Server.PORT);
+            var writer = new NetworkWriter();
+            writer.Write("Zed");
+            client.Client.Send(writer.AsArray());
+            Until(() => Texts(Program.room.scrollContent).Contains("Zed"));
+            client.Client.Send(BitConverter.GetBytes(1));
+            Frames(10);
+            Assert.Contains("Zed", Texts(Program.room.scrollContent));
+            client.Client.Send(BitConverter.GetBytes(0));
+            Until(() => !Texts(Program.room.scrollContent).Contains("Zed"));
         }
     }
 }

@@ -158,11 +158,12 @@ public class Lobby : MonoBehaviour {
   public static IEnumerator IEGetPublicIP(System.Action<IPAddress> ipRef) {
     UnityWebRequest myExtIPWWW = UnityWebRequest.Get("http://checkip.dyndns.org");
     yield return myExtIPWWW.SendWebRequest();
+    if (myExtIPWWW.isNetworkError || myExtIPWWW.isHttpError) yield break;
 
     string myIP = myExtIPWWW.downloadHandler.text;
     myIP = myIP.Substring(myIP.IndexOf(":") + 1);
-    myIP = myIP.Substring(0, myIP.IndexOf("<"));
-    ipRef(IPAddress.Parse(myIP.Trim()));
+    myIP = myIP.Substring(0, System.Math.Max(0, myIP.IndexOf("<")));
+    if (IPAddress.TryParse(myIP.Trim(), out IPAddress ip)) ipRef(ip);
   }
   public static IEnumerator IEDeleteRoom(bool refreshList) {
     Debug.Log("Start delete");
@@ -213,7 +214,8 @@ public class Lobby : MonoBehaviour {
     }));
     result = result.Replace("<:><|>", "");
     Debug.Log("COUNT: " + result);
-    onDone?.Invoke(int.Parse(result) + 1);
+    int.TryParse(result, out int count);
+    onDone?.Invoke(count + 1);
   }
   public static IEnumerator IEGetPlayers(string roomName, System.Action<string> onDone) {
     string result = "";

@@ -30,7 +30,6 @@ public class ClientConnection
 
     private void StartTCPListenThread()
     {
-        byte[] data = null;
         isConnected = true;
 
         thread = new Thread(() =>
@@ -41,7 +40,7 @@ public class ClientConnection
             {
                 while (isConnected)
                 {
-                    data = new byte[1024];
+                    byte[] data = new byte[1024];
                     Debug.Log("Waiting to recieve message from " + player.name);
                     int dataLength = tcpSocket.Receive(data);
                     if (dataLength == 0) break;

@@ -55,8 +55,6 @@ public class Server
 
            try
            {
-               byte[] data;
-
                tcpSocket = new Socket(hostIP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 
                tcpSocket.Bind(hostEP);
@@ -68,7 +66,7 @@ public class Server
                    Debug.Log("[Server] Waiting for a new connection...");
 
                    Socket handler = tcpSocket.Accept();
-                   data = new byte[1024];
+                   byte[] data = new byte[1024];
                    int dataLength = handler.Receive(data);
 
                    Debug.Log($"Length {dataLength}, {data.Length}");

@@ -29,6 +29,7 @@ public class Padlock : MonoBehaviour
     [SerializeField] bool isLocked;
 
     public float Distance { get { return distance; } }
+    public bool IsLocked { get { return isLocked; } }
 
 
     void Awake()
@@ -98,7 +99,7 @@ public class Padlock : MonoBehaviour
             }
             else
             {
-                distance = Mathf.Abs((currentStep + (dirToGoal * maxValue)) - combination[nSolved]);
+                distance = Mathf.Abs((currentStep + (dirToGoal * (maxValue + 1))) - combination[nSolved]);
             }
 
             if (!isSolved)

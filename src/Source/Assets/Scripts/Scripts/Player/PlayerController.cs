@@ -135,7 +135,7 @@ public class PlayerController : MonoBehaviour
         if (Physics.Raycast(cam.transform.position, cam.transform.forward, out RaycastHit hit, 2))
         {
             activePadlock = hit.transform.gameObject.GetComponent<Padlock>();
-            if (activePadlock != null)
+            if (activePadlock != null && activePadlock.IsLocked)
             {
                 ChangeState(State.Lockpicking);
             }
@@ -169,7 +169,7 @@ public class PlayerController : MonoBehaviour
     void MovementUpdate()
     {
         Vector3 walkVector = transform.forward * movementInput.y + transform.right * movementInput.x;
-        cc.SimpleMove(walkVector * walkSpeed * 1000f * Time.deltaTime);
+        cc.SimpleMove(walkVector * walkSpeed);
     }
 
     void CameraMovementUpdate()
