@@ -40,7 +40,11 @@ public sealed class LobbyHost : IDisposable
         }
     }
 
-    public void Dispose() => php.Kill();
+    public void Dispose()
+    {
+        php.Kill();
+        php.WaitForExit();
+    }
 }
 
 // Each test starts at the game's main menu, with the lobby stand-in emptied and no connection.
