@@ -31,13 +31,13 @@ public class LobbyRoom : MonoBehaviour {
 
   public void StartListen() {
     StopListen();
-    listenCoroutine = StartCoroutine(IEDatabseListen());
+    listenCoroutine = StartCoroutine(IEDatabaseListen());
   }
   public void StopListen() {
     if (listenCoroutine != null) StopCoroutine(listenCoroutine);
   }
 
-  IEnumerator IEDatabseListen() {
+  IEnumerator IEDatabaseListen() {
     string result = "";
     while (true) {
       yield return new WaitForSeconds(5);
