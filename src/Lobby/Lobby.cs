@@ -77,8 +77,8 @@ public class Lobby : MonoBehaviour {
     List<string> entries = new List<string>(result.Split(new string[] { "<|>" }, System.StringSplitOptions.RemoveEmptyEntries));
     
     for (int i = 0; i < entries.Count; i++) {
-      string[] x = entries[i].Split(new string[] { "<:>" }, System.StringSplitOptions.RemoveEmptyEntries);
-      Instantiate(lobbyEntryPrefab, lobbyContent).Init(x[0], new Connection(IPAddress.Parse(x[1]), IPAddress.Parse(x[2]), int.Parse(x[3])), x.Length < 5 ? 1 : int.Parse(x[4]) + 1);
+      string[] fields = entries[i].Split(new string[] { "<:>" }, System.StringSplitOptions.RemoveEmptyEntries);
+      Instantiate(lobbyEntryPrefab, lobbyContent).Init(fields[0], new Connection(IPAddress.Parse(fields[1]), IPAddress.Parse(fields[2]), int.Parse(fields[3])), fields.Length < 5 ? 1 : int.Parse(fields[4]) + 1);
       yield return null;
     }
   }

@@ -48,10 +48,10 @@ public class LobbyRoom : MonoBehaviour {
       List<string> entries = new List<string>(result.Split(new string[] { "<|>" }, System.StringSplitOptions.RemoveEmptyEntries));
 
       for (int i = 0; i < entries.Count; i++) {
-        string[] ek = entries[i].Split(new string[] { "<:>" }, System.StringSplitOptions.RemoveEmptyEntries);
-        IPAddress ip = IPAddress.Parse(ek[0]);
-        IPAddress lan = IPAddress.Parse(ek[1]);
-        int port = int.Parse(ek[2]);
+        string[] fields = entries[i].Split(new string[] { "<:>" }, System.StringSplitOptions.RemoveEmptyEntries);
+        IPAddress ip = IPAddress.Parse(fields[0]);
+        IPAddress lan = IPAddress.Parse(fields[1]);
+        int port = int.Parse(fields[2]);
         if (ip.ToString().Equals(NetworkManager.MyIP.Address.ToString()) == false)
           if (NetworkManager.Server.Clients.ContainsKey(new IPEndPoint(ip, port)) == false)
             NetworkManager.SendUDPMessage(new byte[] { }, new IPEndPoint(ip, port));
