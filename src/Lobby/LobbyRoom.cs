@@ -60,14 +60,12 @@ public class LobbyRoom : MonoBehaviour {
     }
   }
   public void AddPlayer(Player player) {
-    GameObject g = Instantiate(lobbyPlayerPrefab, scrollContent).gameObject;
-    LobbyPlayer lp = g.GetComponent<LobbyPlayer>();
+    LobbyPlayer lp = Instantiate(lobbyPlayerPrefab, scrollContent);
     lp.Init(player.name);
     lobbyPlayers.Add(player.id, lp);
   }
   public void AddLocalPlayer(string myName) {
-    GameObject g = Instantiate(lobbyPlayerPrefab, scrollContent).gameObject;
-    LobbyPlayer lp = g.GetComponent<LobbyPlayer>();
+    LobbyPlayer lp = Instantiate(lobbyPlayerPrefab, scrollContent);
     lp.Init(myName);
   }
   public void Enter(string lobbyRoomName) {
